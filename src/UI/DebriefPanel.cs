@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using HGCSharpUtils;
 using RoR2;
 using StageDebrief.Core;
 using StageDebrief.Data;
@@ -169,7 +168,7 @@ namespace StageDebrief.UI
             }
 
             // Make sure the loot panel has something to show if the player peeks early.
-            LootScanner.Scan(current, force: false);
+            LootScanner.Scan(current, final: false);
             Show(current, Mode.Manual, complete: current.Closed);
         }
 
@@ -407,7 +406,7 @@ namespace StageDebrief.UI
                 var loot = stage.LootSummary();
                 parts.Add(loot.Count == 0
                     ? "loot none"
-                    : "loot " + string.Join(", ", loot.Select(l => $"{l.category.ToString().ToLowerInvariant()} {l.found}/{l.total}"))
+                    : "loot " + string.Join(", ", loot.Select(l => $"{l.Category.ToString().ToLowerInvariant()} {l.Used}/{l.Present}"))
                         + $", missed {stage.LootMissed()}");
                 Log.Info($"Debrief shown for stage {stage.Index + 1} ({stage.DisplayName}), player {me.DisplayName}: {string.Join(" | ", parts)}");
             }
@@ -650,7 +649,7 @@ namespace StageDebrief.UI
                     stage.IsIntermission ? "+" : stage.StageNumber.ToString(), 10f,
                     isSelected ? Theme.Accent : Theme.TextPrimary, TextAlignmentOptions.Center, FontStyles.Bold);
 
-                UIFactory.Outline(chip, isSelected ? Theme.Accent : Theme.Border, radius: 6, thickness: isSelected ? 2 : 1);
+                UIFactory.Outline(chip, isSelected ? Theme.Accent : Theme.Border, radius: 6, stroke: isSelected ? 2 : 1);
                 x += 64f + 8f;
             }
         }
