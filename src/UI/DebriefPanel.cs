@@ -215,7 +215,7 @@ namespace StageDebrief.UI
             shownAsComplete = complete;
             // Clearing the signatures forces the item and loot rows to rebuild for the new stage
             // even when its contents match the previous one.
-            itemsSignature = "";
+            itemsSignature = null;
             lootSignature = "";
             // The timeout restarts on every Show, including when an already visible card switches
             // stages.
@@ -356,7 +356,7 @@ namespace StageDebrief.UI
             // A stage other than the current one has already ended, even if it was never marked
             // closed, so it reads as complete.
             shownAsComplete = shown.Closed || !ReferenceEquals(shown, run.CurrentStage);
-            itemsSignature = "";
+            itemsSignature = null;
             lootSignature = "";
             Populate(animate: true);
         }
