@@ -27,7 +27,7 @@ namespace UnityEngine
                 action();
             }
 
-            List<MonoBehaviour> behaviours = ActiveBehaviours();
+            MonoBehaviour[] behaviours = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (MonoBehaviour behaviour in behaviours)
             {
                 if (!behaviour || !behaviour.gameObject.activeInHierarchy)
@@ -141,26 +141,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        private static List<MonoBehaviour> ActiveBehaviours()
-        {
-            var behaviours = new List<MonoBehaviour>();
-            foreach (GameObject go in GameObject.all)
-            {
-                if (!go.activeInHierarchy)
-                {
-                    continue;
-                }
-                foreach (Component component in go.components)
-                {
-                    if (component is MonoBehaviour behaviour)
-                    {
-                        behaviours.Add(behaviour);
-                    }
-                }
-            }
-            return behaviours;
-        }
     }
 
     public static class Time
@@ -169,9 +149,7 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get; private set; }
 
-        /// <summary>Scaled time; it stands still while timeScale is 0.</summary>
-        public static float time { get; private set; }
-
+        /// <summary>Scaled; it is 0 while timeScale is 0.</summary>
         public static float deltaTime { get; private set; }
 
         public static float timeScale { get; set; } = 1f;
@@ -181,7 +159,6 @@ namespace UnityEngine
             unscaledDeltaTime = seconds;
             unscaledTime += seconds;
             deltaTime = seconds * timeScale;
-            time += deltaTime;
         }
     }
 

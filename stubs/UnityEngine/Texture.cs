@@ -21,8 +21,7 @@ namespace UnityEngine
 
     public enum SpriteMeshType
     {
-        FullRect,
-        Tight
+        FullRect
     }
 
     public class Texture : Object
@@ -68,14 +67,12 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
 
-        public Rect rect { get; private set; }
-
         public Vector4 border { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
             SpriteMeshType meshType, Vector4 border)
         {
-            return new Sprite { texture = texture, rect = rect, border = border };
+            return new Sprite { texture = texture, border = border };
         }
     }
 }

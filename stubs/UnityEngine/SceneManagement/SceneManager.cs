@@ -4,20 +4,17 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
-        internal Scene(int handle, string name)
+        internal Scene(int handle)
         {
             this.handle = handle;
-            this.name = name;
         }
 
         public int handle { get; }
-
-        public string name { get; }
     }
 
     public static class SceneManager
     {
-        private static Scene active = new Scene(1, "");
+        private static Scene active = new Scene(1);
 
         public static Scene GetActiveScene()
         {
@@ -34,7 +31,7 @@ namespace UnityEngine.SceneManagement
                     Engine.DestroyNow(go);
                 }
             }
-            active = new Scene(active.handle + 1, sceneName);
+            active = new Scene(active.handle + 1);
         }
     }
 }

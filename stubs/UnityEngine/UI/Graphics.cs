@@ -61,14 +61,12 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode
         {
-            ConstantPixelSize,
             ScaleWithScreenSize
         }
 
         public enum ScreenMatchMode
         {
-            MatchWidthOrHeight,
-            Expand
+            MatchWidthOrHeight
         }
 
         public ScaleMode uiScaleMode { get; set; }
