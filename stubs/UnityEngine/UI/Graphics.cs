@@ -122,9 +122,10 @@ namespace UnityEngine.UI
             {
                 screen.Append(Format(" alpha {0:0.##}", shown));
             }
-            if (graphic && graphic.Content != null)
+            string content = graphic ? graphic.Content : null;
+            if (content != null)
             {
-                screen.Append(' ').Append(graphic.Content);
+                screen.Append(' ').Append(content);
             }
             screen.AppendLine();
             foreach (Transform child in transform.children)
