@@ -94,7 +94,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls the Unity message of that name, if the component's class declares one.</summary>
-        internal bool Send(string message)
+        internal void Send(string message)
         {
             Type type = GetType();
             if (!messages.TryGetValue((type, message), out MethodInfo method))
@@ -104,7 +104,7 @@ namespace UnityEngine
             }
             if (method == null)
             {
-                return false;
+                return;
             }
             try
             {
@@ -115,7 +115,6 @@ namespace UnityEngine
                 // As in Unity, an exception in a message is logged and the frame goes on.
                 Debug.Log(e.InnerException);
             }
-            return true;
         }
     }
 
