@@ -97,7 +97,7 @@ namespace StageDebrief.Example
                     AddScene(w[1], (SceneType)Enum.Parse(typeof(SceneType), w[2], true), Rest(w, 3));
                     return true;
                 case "difficulty":
-                    difficulty = DifficultyCatalog.Register(new DifficultyDef { nameToken = Token("DIFFICULTY", "D" + (int)(difficulty + 1), "NAME", Rest(w, 1)) });
+                    difficulty = DifficultyCatalog.Register(new DifficultyDef { nameToken = Token("DIFFICULTY", w[1], "NAME", Rest(w, 1)) });
                     return true;
                 case "player":
                 case "remote":
