@@ -199,8 +199,12 @@ namespace StageDebrief.Tracking
                     return;
                 }
                 // The previous stage is closed before the next is opened, so its end state is read
-                // before the new scene's players are captured into it.
-                CloseOpenStage();
+                // before the new scene's players are captured into it. A scene that the run start
+                // already opened stays open, and OpenStage skips it.
+                if (SceneManager.GetActiveScene().handle != openStageSceneHandle)
+                {
+                    CloseOpenStage();
+                }
                 if (GameCompat.IsPlayableScene(sceneDef))
                 {
                     OpenStage(sceneDef);
