@@ -133,14 +133,18 @@ screen
 run
 load plains
 wait 1
+key F6
+key F6
 load forest
 wait 1
 key F6
-wait 1
 screen
-key LeftArrow
+click Stage_1
+wait 0.1
 screen
 click Stage_2
+screen
+key LeftArrow
 screen
 console open
 wait 0.1
@@ -157,13 +161,16 @@ screen
 ");
             string[] screens = Host.Screens(output);
             Assert.Contains("\"STAGE 2  ·  IN PROGRESS\"", screens[0]);
+            // Stage 1 was chosen before stage 2's preview had loaded; the map keeps stage 1's.
             Assert.Contains("\"STAGE 1 COMPLETE\"", screens[1]);
+            Assert.Matches(@"Picture \(0, 0\) 264x160 .*preview_plains", screens[1]);
             Assert.Contains("\"STAGE 2  ·  IN PROGRESS\"", screens[2]);
             Assert.Contains("[Session] clicked Stage_2", output);
-            Assert.StartsWith("(nothing on screen)", screens[3]);
-            Assert.Contains("[Session] click on Stage_1 did nothing", output);
+            Assert.Contains("\"STAGE 1 COMPLETE\"", screens[3]);
             Assert.StartsWith("(nothing on screen)", screens[4]);
+            Assert.Contains("[Session] click on Stage_1 did nothing", output);
             Assert.StartsWith("(nothing on screen)", screens[5]);
+            Assert.StartsWith("(nothing on screen)", screens[6]);
         }
 
         [Theory]

@@ -419,8 +419,8 @@ namespace StageDebrief.UI
             Texture texture = MapPreviews.Get(stage.Scene, loaded =>
             {
                 // The preview may finish loading after the card has hidden or moved on; the checks
-                // skip the update when the image is destroyed or nothing is shown.
-                if (image && shown != null) ApplyPicture(image, fallback, loaded);
+                // skip the update when the image is destroyed or another stage or nothing is shown.
+                if (image && ReferenceEquals(shown, stage)) ApplyPicture(image, fallback, loaded);
             });
 
             ApplyPicture(image, fallback, texture);
@@ -640,7 +640,7 @@ namespace StageDebrief.UI
 
                 // Only stages with a picture get the dark overlay; text fallbacks are already
                 // muted.
-                if (!isSelected && picture)
+                if (!isSelected && texture)
                     UIFactory.Line(UIFactory.Stretch(UIFactory.Rect("Dim", mask), 0f, 0f, 0f, 0f), new Color(0f, 0f, 0f, 0.35f));
 
                 RectTransform badge = UIFactory.Place(UIFactory.Rect("Badge", chip), 3f, 23f, 18f, 14f);
