@@ -237,8 +237,8 @@ namespace StageDebrief.UI
 
             if (appearing)
             {
-                float offset = Tween.MotionEnabled ? 24f : 0f;
-                Animate(0.24f, 0f, 1f, -offset, 0f, null);
+                float offset = Tween.MotionEnabled ? Theme.SlideDistance : 0f;
+                Animate(Theme.OpenDuration, 0f, 1f, -offset, 0f, null);
             }
         }
 
@@ -254,7 +254,7 @@ namespace StageDebrief.UI
 
             // Fades from the current alpha rather than from 1, so hiding in the middle of the
             // fade-in does not jump to full opacity first.
-            Animate(0.18f, showGroup.alpha, 0f, 0f, 0f, () =>
+            Animate(Theme.CloseDuration, showGroup.alpha, 0f, 0f, 0f, () =>
             {
                 // Show may have run again while this fade was playing; the mode check keeps a
                 // reopened card from being switched off when the old fade ends.
@@ -477,15 +477,15 @@ namespace StageDebrief.UI
             }
             if (entries.Count > MaxItemIcons)
             {
-                UIFactory.Text(UIFactory.Place(UIFactory.Rect("More", itemsRow), x + 4f, 0f, 60f, 40f),
-                    "+" + (entries.Count - MaxItemIcons), 13.5f, Theme.TextSecondary, TextAlignmentOptions.MidlineLeft);
+                UIFactory.Text(UIFactory.Place(UIFactory.Rect("More", itemsRow), x + 4f, 0f, 60f, Theme.ItemSlot),
+                    "+" + (entries.Count - MaxItemIcons), Theme.BodySize, Theme.TextSecondary, TextAlignmentOptions.MidlineLeft);
             }
         }
 
         private static void CreateItemSlot(RectTransform parent, ItemDef def, int count, float x)
         {
             Color tier = TierColor(def);
-            RectTransform slot = UIFactory.Place(UIFactory.Rect("Item_" + def.name, parent), x, 0f, 40f, 40f);
+            RectTransform slot = UIFactory.Place(UIFactory.Rect("Item_" + def.name, parent), x, 0f, Theme.ItemSlot, Theme.ItemSlot);
             Color fill = tier;
             fill.a = 0.14f;
             UIFactory.Panel(slot, fill, radius: 6);
@@ -513,7 +513,7 @@ namespace StageDebrief.UI
             if (count > 1)
             {
                 var stack = UIFactory.Text(UIFactory.Stretch(UIFactory.Rect("Count", slot), 0f, 0f, 3f, 1f), count.ToString(),
-                    11.5f, Theme.TextPrimary, TextAlignmentOptions.BottomRight, FontStyles.Bold);
+                    Theme.CaptionSize, Theme.TextPrimary, TextAlignmentOptions.BottomRight, FontStyles.Bold);
                 stack.outlineWidth = 0.25f;
                 stack.outlineColor = new Color32(0, 0, 0, 220);
             }
@@ -538,7 +538,7 @@ namespace StageDebrief.UI
             {
                 string message = stage.LootScanned ? "No chests or shrines found" : "Counting...";
                 UIFactory.Text(UIFactory.Place(UIFactory.Rect("Empty", lootRow), 0f, 0f, 400f, LootRowHeight),
-                    message, 13.5f, Theme.TextMuted, TextAlignmentOptions.MidlineLeft);
+                    message, Theme.BodySize, Theme.TextMuted, TextAlignmentOptions.MidlineLeft);
                 lootMissed.text = "";
                 return;
             }
@@ -555,7 +555,7 @@ namespace StageDebrief.UI
 
                 TextMeshProUGUI label = UIFactory.Text(UIFactory.Stretch(UIFactory.Rect("Text", chip), 8f, 0f, 8f, 0f),
                     $"<color=#{dim}><size=80%>{LootLabels[category]}</size></color>  <color=#{colour}><b>{onStage}/{spawned}</b></color>",
-                    13.5f, Theme.TextPrimary, TextAlignmentOptions.Center);
+                    Theme.BodySize, Theme.TextPrimary, TextAlignmentOptions.Center);
                 label.enableWordWrapping = false;
                 label.characterSpacing = 1f;
 
@@ -612,7 +612,7 @@ namespace StageDebrief.UI
                 bool isSelected = i == selected.Index;
                 int index = i; // Closures: the loop variable is shared across iterations.
 
-                RectTransform chip = UIFactory.Place(UIFactory.Rect("Stage_" + (i + 1), runStrip), x, 0f, 64f, 40f);
+                RectTransform chip = UIFactory.Place(UIFactory.Rect("Stage_" + (i + 1), runStrip), x, 0f, Theme.ThumbWidth, Theme.ThumbHeight);
                 Image background = chip.gameObject.AddComponent<Image>();
                 background.color = Color.clear;
                 background.raycastTarget = true;
@@ -650,7 +650,7 @@ namespace StageDebrief.UI
                     isSelected ? Theme.Accent : Theme.TextPrimary, TextAlignmentOptions.Center, FontStyles.Bold);
 
                 UIFactory.Outline(chip, isSelected ? Theme.Accent : Theme.Border, radius: 6, stroke: isSelected ? 2 : 1);
-                x += 64f + 8f;
+                x += Theme.ThumbWidth + 8f;
             }
         }
 
@@ -755,7 +755,7 @@ namespace StageDebrief.UI
             UIFactory.Stretch(mapMask, 0f, 0f, 0f, 0f);
             mapImage = UIFactory.Picture(mapMask);
             RectTransform fallbackRect = UIFactory.Stretch(UIFactory.Rect("Fallback", mapMask), 12f, 12f, 12f, 12f);
-            mapFallback = UIFactory.Text(fallbackRect, "", 15f, Theme.TextMuted, TextAlignmentOptions.Center);
+            mapFallback = UIFactory.Text(fallbackRect, "", Theme.HeadingSize, Theme.TextMuted, TextAlignmentOptions.Center);
             UIFactory.Outline(mapRect, Theme.Border, 8, 1);
 
             // Beside the map: what it is, how long, and the stat grid under that.
@@ -768,11 +768,11 @@ namespace StageDebrief.UI
             header.enableWordWrapping = false;
 
             title = UIFactory.Text(UIFactory.Place(UIFactory.Rect("Title", surface), right, 40f, textWidth, 38f),
-                "", 30f, Theme.TextPrimary, TextAlignmentOptions.MidlineLeft, FontStyles.Bold);
+                "", Theme.TitleSize, Theme.TextPrimary, TextAlignmentOptions.MidlineLeft, FontStyles.Bold);
             title.enableWordWrapping = false;
 
             subtitle = UIFactory.Text(UIFactory.Place(UIFactory.Rect("Subtitle", surface), right, 80f, textWidth, Pad),
-                "", 13.5f, Theme.TextSecondary, TextAlignmentOptions.MidlineLeft);
+                "", Theme.BodySize, Theme.TextSecondary, TextAlignmentOptions.MidlineLeft);
             subtitle.enableWordWrapping = false;
 
             const float gridTop = 108f;
@@ -781,28 +781,28 @@ namespace StageDebrief.UI
             float tileWidth = (textWidth - gap * (TileStats.Length - 1)) / TileStats.Length;
             tiles = new StatTile[TileStats.Length];
             for (int i = 0; i < TileStats.Length; i++)
-                tiles[i] = StatTile.Create(surface, right + i * (tileWidth + gap), gridTop, tileWidth, 72f);
+                tiles[i] = StatTile.Create(surface, right + i * (tileWidth + gap), gridTop, tileWidth, Theme.TileHeight);
 
             const float itemsTop = Pad + MapHeight + 18f;
             Caption(surface, "ITEMS THIS STAGE", Pad, itemsTop);
-            itemsRow = UIFactory.Place(UIFactory.Rect("Items", surface), Pad, itemsTop + Pad, size.x - 40f, 40f);
-            itemsEmpty = UIFactory.Text(UIFactory.Place(UIFactory.Rect("NoItems", surface), Pad, itemsTop + Pad, size.x - 40f, 40f),
-                "No new items this stage", 13.5f, Theme.TextMuted, TextAlignmentOptions.MidlineLeft);
+            itemsRow = UIFactory.Place(UIFactory.Rect("Items", surface), Pad, itemsTop + Pad, size.x - 40f, Theme.ItemSlot);
+            itemsEmpty = UIFactory.Text(UIFactory.Place(UIFactory.Rect("NoItems", surface), Pad, itemsTop + Pad, size.x - 40f, Theme.ItemSlot),
+                "No new items this stage", Theme.BodySize, Theme.TextMuted, TextAlignmentOptions.MidlineLeft);
 
-            const float lootTop = itemsTop + Pad + 40f + 16f;
+            const float lootTop = itemsTop + Pad + Theme.ItemSlot + Theme.Gap;
             Caption(surface, "LOOT", Pad, lootTop + 7f);
             lootRow = UIFactory.Place(UIFactory.Rect("Loot", surface), 84f, lootTop,
                 size.x - 40f - 64f /* caption */ - 140f /* missed column */, LootRowHeight);
             lootMissed = UIFactory.Text(UIFactory.Place(UIFactory.Rect("Missed", surface), size.x - Pad - 140f, lootTop, 140f, LootRowHeight),
-                "", 15f, Theme.Warn, TextAlignmentOptions.MidlineRight, FontStyles.Bold);
+                "", Theme.HeadingSize, Theme.Warn, TextAlignmentOptions.MidlineRight, FontStyles.Bold);
             lootMissed.enableWordWrapping = false;
 
             const float runTop = lootTop + LootRowHeight + 18f;
             Caption(surface, "THIS RUN", Pad, runTop);
             hint = UIFactory.Text(UIFactory.Place(UIFactory.Rect("Hint", surface), size.x - Pad - 360f, runTop - 1f, 360f, 16f),
-                "", 11.5f, Theme.TextMuted, TextAlignmentOptions.MidlineRight);
+                "", Theme.CaptionSize, Theme.TextMuted, TextAlignmentOptions.MidlineRight);
             hint.enableWordWrapping = false;
-            runStrip = UIFactory.Place(UIFactory.Rect("Run", surface), Pad, runTop + Pad, size.x - 40f, 40f);
+            runStrip = UIFactory.Place(UIFactory.Rect("Run", surface), Pad, runTop + Pad, size.x - 40f, Theme.ThumbHeight);
         }
 
         private static void Caption(RectTransform parent, string text, float x, float y)

@@ -38,7 +38,7 @@ internal sealed class StatTile : MonoBehaviour
         tile.valueText.fontSizeMax = 20f;
 
         RectTransform labelRect = UIFactory.Place(UIFactory.Rect("Label", root), 10f, height - 26f, width - 20f, 16f);
-        tile.labelText = UIFactory.Text(labelRect, "", 11.5f, Theme.TextMuted, TextAlignmentOptions.MidlineLeft);
+        tile.labelText = UIFactory.Text(labelRect, "", Theme.CaptionSize, Theme.TextMuted, TextAlignmentOptions.MidlineLeft);
         tile.labelText.enableWordWrapping = false;
         tile.labelText.characterSpacing = 2f;
 
