@@ -469,8 +469,8 @@ namespace StageDebrief.UI
             float x = 0f;
             // Fifteen icons at a 46 unit step take 690 units; with 20 entries, a "+5" label
             // follows at x 694.
-            int shown = Math.Min(entries.Count, MaxItemIcons);
-            for (int i = 0; i < shown; i++)
+            int iconCount = Math.Min(entries.Count, MaxItemIcons);
+            for (int i = 0; i < iconCount; i++)
             {
                 CreateItemSlot(itemsRow, entries[i].def, entries[i].count, x);
                 x += 46f;
@@ -521,20 +521,20 @@ namespace StageDebrief.UI
 
         private void RebuildLoot(StageRecord stage)
         {
-            List<(LootCategory category, int found, int total)> found = stage.LootSummary();
+            List<(LootCategory category, int used, int present)> summary = stage.LootSummary();
             int missed = stage.LootMissed();
             var signature = new StringBuilder();
             // Includes the scanned flag and the missed count, so moving from "Counting..." to a
             // scanned empty stage still forces a redraw.
             signature.Append(stage.IsIntermission).Append(stage.LootScanned).Append(missed).Append('|');
-            foreach ((LootCategory category, int onStage, int spawned) in found)
-                signature.Append((int)category).Append(':').Append(onStage).Append('/').Append(spawned).Append(';');
+            foreach ((LootCategory category, int used, int present) in summary)
+                signature.Append((int)category).Append(':').Append(used).Append('/').Append(present).Append(';');
             if (signature.ToString() == lootSignature) return;
             lootSignature = signature.ToString();
 
             ClearChildren(lootRow);
 
-            if (found.Count == 0)
+            if (summary.Count == 0)
             {
                 string message = stage.LootScanned ? "No chests or shrines found" : "Counting...";
                 UIFactory.Text(UIFactory.Place(UIFactory.Rect("Empty", lootRow), 0f, 0f, 400f, LootRowHeight),
@@ -545,16 +545,16 @@ namespace StageDebrief.UI
 
             string dim = Theme.ToHex(Theme.TextSecondary);
             float x = 0f;
-            foreach ((LootCategory category, int onStage, int spawned) in found)
+            foreach ((LootCategory category, int used, int present) in summary)
             {
                 // Green when everything in a category was used, for example 4/4; amber for 3/4.
-                string colour = Theme.ToHex(onStage >= spawned ? Theme.Good : Theme.Warn);
+                string colour = Theme.ToHex(used >= present ? Theme.Good : Theme.Warn);
                 RectTransform chip = UIFactory.Place(UIFactory.Rect("Loot_" + category, lootRow), x, 0f, LootChipWidth, LootRowHeight);
                 UIFactory.Panel(chip, Theme.PanelRaised, radius: 6);
                 UIFactory.Outline(chip, Theme.Border, radius: 6);
 
                 TextMeshProUGUI label = UIFactory.Text(UIFactory.Stretch(UIFactory.Rect("Text", chip), 8f, 0f, 8f, 0f),
-                    $"<color=#{dim}><size=80%>{LootLabels[category]}</size></color>  <color=#{colour}><b>{onStage}/{spawned}</b></color>",
+                    $"<color=#{dim}><size=80%>{LootLabels[category]}</size></color>  <color=#{colour}><b>{used}/{present}</b></color>",
                     Theme.BodySize, Theme.TextPrimary, TextAlignmentOptions.Center);
                 label.enableWordWrapping = false;
                 label.characterSpacing = 1f;
