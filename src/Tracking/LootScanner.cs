@@ -92,7 +92,7 @@ internal static class LootScanner
             {
                 LogOtherTokens(stage);
                 Log.Info("Loot on " + stage.SceneName + ": " +
-                         string.Join(", ", stage.LootSummary().ConvertAll(l => string.Format("{0} {1}/{2}", l.Item1, l.Item2, l.Item3))) +
+                         string.Join(", ", stage.LootSummary().ConvertAll(l => string.Format("{0} {1}/{2}", l.Category, l.Used, l.Present))) +
                          string.Format(" (missed {0})", stage.LootMissed()));
             }
         }

@@ -160,7 +160,7 @@ namespace StageDebrief.UI
 
             // Run.instance is checked first so a tracker that still holds a run record from the
             // lobby is ignored; the peek only works inside a live run.
-            StageRecord current = RoR2.Run.instance ? StageDebriefPlugin.Tracker?.CurrentRun?.CurrentStage : null;
+            StageRecord current = Run.instance ? StageDebriefPlugin.Tracker?.CurrentRun?.CurrentStage : null;
             if (current == null)
             {
                 Log.Debug("Peek key ignored: not in a run.");
@@ -192,7 +192,7 @@ namespace StageDebrief.UI
             }
 
             // Back at the lobby, or after the timeout.
-            if (!RoR2.Run.instance || (mode == Mode.Auto && Time.unscaledTime >= autoHideAt))
+            if (!Run.instance || (mode == Mode.Auto && Time.unscaledTime >= autoHideAt))
             {
                 Hide();
             }

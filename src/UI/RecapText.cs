@@ -31,11 +31,11 @@ internal static class RecapText
             // a stage number.
             sb.AppendLine(string.Format("== #{0} {1}: {2} ({3}) {4} {5}", stage.Index + 1,
                 stage.IsIntermission ? "Intermission" : "Stage " + stage.StageNumber,
-                stage.DisplayName, stage.SceneName, StageDebrief.Tracking.TrackedStats.Duration(stage.Duration), stage.Closed ? "closed" : "open"));
-            List<(LootCategory, int, int)> loot = stage.LootSummary();
+                stage.DisplayName, stage.SceneName, TrackedStats.Duration(stage.Duration), stage.Closed ? "closed" : "open"));
+            var loot = stage.LootSummary();
             // Each loot entry prints as "category used/total", followed by the stage's missed
             // count.
-            if (loot.Count > 0) sb.AppendLine("   loot: " + string.Join(", ", loot.Select(l => string.Format("{0} {1}/{2}", l.Item1, l.Item2, l.Item3))) + string.Format(" (missed {0})", stage.LootMissed()));
+            if (loot.Count > 0) sb.AppendLine("   loot: " + string.Join(", ", loot.Select(l => string.Format("{0} {1}/{2}", l.Category, l.Used, l.Present))) + string.Format(" (missed {0})", stage.LootMissed()));
             foreach (PlayerInfo player in run.Players.Values)
             {
                 // Skips players with no snapshot at either end of this stage, such as those who

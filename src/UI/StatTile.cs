@@ -96,7 +96,7 @@ internal sealed class StatTile : MonoBehaviour
         double shown = from + (target - from) * Mathf.Clamp01(t);
         // Number-format values are rounded so a count-up never shows fractions.
         if (format == StatFormat.Count) shown = System.Math.Round(shown);
-        valueText.text = StageDebrief.Tracking.TrackedStats.Format(format, shown);
+        valueText.text = TrackedStats.Format(format, shown);
         valueText.color = Theme.TextPrimary;
     }
 }
