@@ -94,7 +94,7 @@ internal sealed class StatTile : MonoBehaviour
     {
         // A negative t is clamped, so the shown value never runs past from or target.
         double shown = from + (target - from) * Mathf.Clamp01(t);
-        // Number-format values are rounded so a count-up never shows fractions.
+        // Count values are rounded so a count-up never shows fractions.
         if (format == StatFormat.Count) shown = System.Math.Round(shown);
         valueText.text = TrackedStats.Format(format, shown);
         valueText.color = Theme.TextPrimary;
