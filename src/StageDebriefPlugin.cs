@@ -13,7 +13,7 @@ namespace StageDebrief
     /// Pure information: no menus to break, nothing touches gameplay.
     /// The configured show key toggles the summary any time.
     /// </summary>
-    [BepInPlugin("com.stagedebrief.stagedebrief", "StageDebrief", "1.1.0")]
+    [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
     public sealed class StageDebriefPlugin : BaseUnityPlugin
     {
         public const string PluginGuid = "com.stagedebrief.stagedebrief";
