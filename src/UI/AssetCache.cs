@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
 using StageDebrief.Core;
 
 namespace StageDebrief.UI
@@ -61,7 +62,7 @@ namespace StageDebrief.UI
                     // Removed before the callbacks run, so a callback that calls Get again hits
                     // the cache rather than queuing forever.
                     waiting.Remove(key);
-                    T result = op.Status == UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationStatus.Succeeded
+                    T result = op.Status == AsyncOperationStatus.Succeeded
                         ? op.Result : null;
                     if (!result) result = direct;
                     if (!result)
